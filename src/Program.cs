@@ -57,17 +57,26 @@ namespace LorveRix.uapman
                     //that we can insert it into the Account Pictures.
                     //THIS will be a temp file on their OS
                     string filePath = Path.GetTempFileName();
-                    // Re-encoding to BMP means any image format the directory holds ends up in one
-                    // format before it reaches the shell call.
-                    ImageConverters.ConvertByteArrayToImage(objAttrByteStream).Save(filePath, System.Drawing.Imaging.ImageFormat.Bmp);
-                    int adPhoto = UserAccountPicture.SetUserTile(Environment.UserDomainName + "\\" + Environment.UserName, 0, filePath);
-                    if (Settings.ConsoleLogEnabled)
+                    try
                     {
-                        Console.WriteLine("Result: " + adPhoto);
+                        // Re-encoding to BMP means any image format the directory holds ends up in one
+                        // format before it reaches the shell call.
+                        using (System.Drawing.Image image = ImageConverters.ConvertByteArrayToImage(objAttrByteStream))
+                        {
+                            image.Save(filePath, System.Drawing.Imaging.ImageFormat.Bmp);
+                        }
+                        int adPhoto = UserAccountPicture.SetUserTile(Environment.UserDomainName + "\\" + Environment.UserName, 0, filePath);
+                        if (Settings.ConsoleLogEnabled)
+                        {
+                            Console.WriteLine("Result: " + adPhoto);
+                        }
                     }
-                    // The temp file is deleted after SetUserTile returns; if anything above
-                    // throws, the file is left behind.
-                    File.Delete(filePath);
+                    finally
+                    {
+                        // The temp file is deleted after SetUserTile returns, and also when anything
+                        // above throws.
+                        File.Delete(filePath);
+                    }
                 }
                 else
                 {
