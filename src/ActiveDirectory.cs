@@ -67,6 +67,9 @@ namespace LorveRix.uapman
 
             if (srchResult == null)
             {
+                entry.Close();
+                entry.Dispose();
+                srch.Dispose();
                 // A missing object surfaces as an exception, which Main turns into exit code 2.
                 throw new NullReferenceException("unable to locate the distinguishedName for the object " + objectName +
                                                 " in the " + ldapDomain + " domain");
@@ -87,8 +90,9 @@ namespace LorveRix.uapman
             }
 
             //cleanup
+            adEntry.Close();
+            adEntry.Dispose();
             entry.Close();
-            // Cleanup runs only on success; the throw above skips it.
             entry.Dispose();
             srch.Dispose();
 
