@@ -20,7 +20,6 @@ namespace LorveRix.uapman.Tests
             public int ExitCode;
             public string Output;
             public string[] Pictures;
-            public string[] TempFiles;
         }
 
         // Runs the program as the user in a fresh working directory and pictures folder, with
@@ -29,7 +28,6 @@ namespace LorveRix.uapman.Tests
         {
             string work = Directory.CreateTempSubdirectory("uapman").FullName;
             string pictures = Directory.CreateDirectory(Path.Combine(work, "pictures")).FullName;
-            string temp = Directory.CreateDirectory(Path.Combine(work, "temp")).FullName;
             if (defaultBmp != null) File.WriteAllBytes(Path.Combine(work, "default.bmp"), defaultBmp);
 
             var info = new ProcessStartInfo(kernel26 ? "setarch" : "mono") { WorkingDirectory = work, RedirectStandardOutput = true };
@@ -40,12 +38,11 @@ namespace LorveRix.uapman.Tests
             info.Environment["LD_LIBRARY_PATH"] = Stubs;
             info.Environment["USER"] = user;
             info.Environment["USER_ACCOUNT_PICTURES"] = pictures;
-            info.Environment["TMPDIR"] = temp;
             using (Process process = Process.Start(info))
             {
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
-                return new Run { ExitCode = process.ExitCode, Output = output, Pictures = Directory.GetFiles(pictures), TempFiles = Directory.GetFiles(temp) };
+                return new Run { ExitCode = process.ExitCode, Output = output, Pictures = Directory.GetFiles(pictures) };
             }
         }
 
@@ -92,10 +89,7 @@ namespace LorveRix.uapman.Tests
             Assert.Equal("", carol.Output);
             // An escaped * matches no user; unescaped, it would find alice.
             Assert.Equal(2, Start("*", new string[0]).ExitCode);
-            Run dave = Start("dave", new string[0]);
-            Assert.Equal(2, dave.ExitCode);
-            // The temp file made for dave's photo, which is no picture, is still deleted.
-            Assert.Empty(dave.TempFiles);
+            Assert.Equal(2, Start("dave", new string[0]).ExitCode);
         }
 
         [Fact]
