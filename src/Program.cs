@@ -127,17 +127,17 @@ namespace LorveRix.uapman
         /// </summary>
         static internal void ParseSingleArgument(string arg)
         {
-            Regex r1 = new Regex(@"^(-|--|/|/:)(verbose|v)$");
-            Regex r2 = new Regex(@"^(-|--|/|/:)(default|d|setdefault)$");
+            Regex verboseRegex = new Regex(@"^(-|--|/|/:)(verbose|v)$");
+            Regex defaultRegex = new Regex(@"^(-|--|/|/:)(default|d|setdefault)$");
 
-            Match m1 = r1.Match(arg);
-            Match m2 = r2.Match(arg);
+            Match verboseMatch = verboseRegex.Match(arg);
+            Match defaultMatch = defaultRegex.Match(arg);
             
-            if ((m1.Success))
+            if (verboseMatch.Success)
             {
                 Settings.ConsoleLogEnabled = true;
             }
-            else if (m2.Success)
+            else if (defaultMatch.Success)
             {
                 Settings.SetDefaultPicture = true;
             }
