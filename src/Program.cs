@@ -65,10 +65,10 @@ namespace LorveRix.uapman
                         {
                             image.Save(filePath, System.Drawing.Imaging.ImageFormat.Bmp);
                         }
-                        int adPhoto = UserAccountPicture.SetUserTile(Environment.UserDomainName + "\\" + Environment.UserName, 0, filePath);
+                        int adPhotoResult = UserAccountPicture.SetUserTile(Environment.UserDomainName + "\\" + Environment.UserName, 0, filePath);
                         if (Settings.ConsoleLogEnabled)
                         {
-                            Console.WriteLine("Result: " + adPhoto);
+                            Console.WriteLine("Result: " + adPhotoResult);
                         }
                     }
                     finally
@@ -92,10 +92,10 @@ namespace LorveRix.uapman
                         // directory, not beside the executable.
                         if (File.Exists("default.bmp"))
                         {
-                            int defPhoto = UserAccountPicture.SetUserTile(Environment.UserDomainName + "\\" + Environment.UserName, 0, "default.bmp");
+                            int defaultPhotoResult = UserAccountPicture.SetUserTile(Environment.UserDomainName + "\\" + Environment.UserName, 0, "default.bmp");
                             if (Settings.ConsoleLogEnabled)
                             {
-                                Console.WriteLine("Result: " + defPhoto);
+                                Console.WriteLine("Result: " + defaultPhotoResult);
                             }
                         }
                         else
