@@ -12,6 +12,6 @@ namespace LorveRix.uapman
         /// second argument is passed as zero.
         /// </summary>
         [DllImport("shell32.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "#262")]
-        internal static extern int SetUserTile(string username, int whatever, string picpath);
+        internal static extern int SetUserTile(string username, int reserved, string picpath);
     }
 }

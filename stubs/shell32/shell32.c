@@ -35,7 +35,7 @@ static void utf16_to_utf8(const uint16_t *s, char *out, size_t size)
     out[n] = '\0';
 }
 
-int SetUserTile(const uint16_t *username, int unused, const uint16_t *picpath)
+int SetUserTile(const uint16_t *username, int reserved, const uint16_t *picpath)
 {
     char user[1024], source[4096], target[4096], buffer[8192], *p;
     const char *folder = getenv("USER_ACCOUNT_PICTURES");
@@ -43,7 +43,7 @@ int SetUserTile(const uint16_t *username, int unused, const uint16_t *picpath)
     int result = S_OK;
     FILE *in, *out;
 
-    (void)unused;
+    (void)reserved;
     utf16_to_utf8(username, user, sizeof user);
     for (p = user; *p; p++)
         if (*p == '\\')
