@@ -5,7 +5,7 @@ namespace LorveRix.uapman
         internal static bool ConsoleLogEnabled { get; set; }
         internal static bool SetDefaultPicture { get; set; }
         /// <summary>
-        /// Defaults to 6; nothing in the shown code changes it.
+        /// Defaults to 6; nothing in the program changes it.
         /// </summary>
         private static int _minMajorVersion = 6;
         internal static int MinMajorVersion
